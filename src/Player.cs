@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Player : MonoBehaviour
+{
+    public static Player Instance;
+
+    public bool launchingPhase;
+    public bool cruisePhase;
+
+    void Awake()
+    {
+        Instance = this;
+    }
+}
