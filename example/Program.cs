@@ -29,7 +29,7 @@ static class Program
         pattern.SetTheme(new LevelTheme { PinColor = new Texture { name = "Red" }, PinStripeColor = new Texture { name = "White" } });
         Debug.Log("Pins on the pattern: " + pattern.pins.Count + " (" + pattern.GetComponentsInChildren<PinGroup>().Length + " groups), last pin's texture " + pattern.pins[pattern.pins.Count - 1].PinBodyRenderer.material.mainTexture.name);
         Debug.Log("Placed on the track: trigger " + pattern.trigger.transform.position + ", bonus " + pattern.GetComponentInChildren<BonusPickable>().transform.position + ", block group " + pattern.GetComponentInChildren<ObstacleBlockGroup>().transform.position);
-        foreach (Pin pin in pattern.GetComponentsInChildren<Pin>()) Debug.Log("  pin at " + pin.transform.position);
+        foreach (Pin pin in pattern.pins) Debug.Log("  pin at " + pin.transform.position);
 
         Player.Instance.launchingPhase = true;
         Scene.Frames(8);

@@ -35,7 +35,7 @@ public static class Scene
         for (int i = 0; i < count; i++) Host.Frame(deltaTime);
     }
 
-    /// <summary>The track, straight for 100 units, then bending right, and the feedback particles.</summary>
+    /// <summary>The track, straight for 100 units, then bending right, with the feedback particles and the player.</summary>
     public static CurveManager MakeTrack()
     {
         var track = Make<BGCurve>("Track");

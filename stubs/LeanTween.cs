@@ -32,7 +32,7 @@ public static class LeanTween
 
 public class LTDescr
 {
-    internal float time, delay, elapsed;
+    internal float time, delay;
     internal Func<Vector3> get;
     internal Action<Vector3> set;
     internal Func<Vector3, Vector3> target;
@@ -44,14 +44,16 @@ public class LTDescr
     public LTDescr setOnComplete(Action onComplete) { this.onComplete = o => onComplete(); return this; }
     public LTDescr setOnComplete(Action<object> onComplete) { this.onComplete = onComplete; return this; }
 
-    /// <summary>Waits out the delay, then moves from where the object is then; true once done.</summary>
+    /// <summary>
+    /// Waits out the delay, then moves from where the object is then; true once done. The delay
+    /// keeps counting down past zero, so minus the delay is the time spent moving.
+    /// </summary>
     internal bool Step(float deltaTime)
     {
         delay -= deltaTime;
         if (delay > 0) return false;
-        if (!begun) { begun = true; from = get(); to = target(from); elapsed = -delay - deltaTime; }
-        elapsed += deltaTime;
-        float k = time <= 0 ? 1 : Math.Min(1, elapsed / time);
+        if (!begun) { begun = true; from = get(); to = target(from); }
+        float k = time <= 0 ? 1 : Math.Min(1, -delay / time);
         set(from + (to - from) * k);
         if (k < 1) return false;
         onComplete?.Invoke(null);
