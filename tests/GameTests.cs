@@ -288,10 +288,11 @@ public class GameTests
         var pattern = Scene.Make<Pattern>("Pattern");
         var pin = Scene.MakePin(pattern.transform, new Vector3(1, 0, 20));
         var block = Scene.MakeBlock(pattern.transform, new Vector3(0, 0, 200));
+        TextWriter output = Console.Out;
         var log = new StringWriter();
         Console.SetOut(log);
         pattern.ApplyPatternToCurve(curve);
-        Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+        Console.SetOut(output);
 
         Assert.False(pin.GetComponent<Rigidbody>().useGravity);
         Near(math.CalcPositionByDistance(20) + RightOf(math.CalcTangentByDistance(20)), pin.transform.position);
