@@ -37,22 +37,22 @@ public class MoveObject : MonoBehaviour
         }
     }
 
-    public void Move(){
-        if(moveX){
+    public void Move(bool xAxis = true, bool yAxis = true, bool zAxis = true){
+        if(moveX && xAxis){
             // Goes out twice the target offset along the object's right, returns, then Move
-            // repeats the cycle. Each axis loops on its own timing.
+            // repeats the cycle of that axis alone. Each axis loops on its own timing.
             LeanTween.move(this.gameObject, defaultLocalPosition + xTargetPosition * 2 * transform.right, xSpeed).setDelay(PauseBetweenLoops).setOnComplete((object x) => {
-                LeanTween.move(this.gameObject, defaultLocalPosition, xSpeed).setDelay(PauseBetweenLoops).setOnComplete(Move);
+                LeanTween.move(this.gameObject, defaultLocalPosition, xSpeed).setDelay(PauseBetweenLoops).setOnComplete(() => Move(true, false, false));
             });
         }
-        if(moveY){
-            LeanTween.moveLocalY(this.gameObject, defaultLocalPosition.y + yTargetPosition * 2, ySpeed).setDelay(PauseBetweenLoops).setOnComplete((object x) => {
-                LeanTween.moveLocalY(this.gameObject, defaultLocalPosition.y, ySpeed).setDelay(PauseBetweenLoops).setOnComplete(Move);
+        if(moveY && yAxis){
+            LeanTween.moveY(this.gameObject, defaultLocalPosition.y + yTargetPosition * 2, ySpeed).setDelay(PauseBetweenLoops).setOnComplete((object x) => {
+                LeanTween.moveY(this.gameObject, defaultLocalPosition.y, ySpeed).setDelay(PauseBetweenLoops).setOnComplete(() => Move(false, true, false));
             });
         }
-        if(moveZ){
-            LeanTween.moveLocalZ(this.gameObject, defaultLocalPosition.z + zTargetPosition * 2, zSpeed).setDelay(PauseBetweenLoops).setOnComplete((object x) => {
-                LeanTween.moveLocalZ(this.gameObject, defaultLocalPosition.z, zSpeed).setDelay(PauseBetweenLoops).setOnComplete(Move);
+        if(moveZ && zAxis){
+            LeanTween.moveZ(this.gameObject, defaultLocalPosition.z + zTargetPosition * 2, zSpeed).setDelay(PauseBetweenLoops).setOnComplete((object x) => {
+                LeanTween.moveZ(this.gameObject, defaultLocalPosition.z, zSpeed).setDelay(PauseBetweenLoops).setOnComplete(() => Move(false, false, true));
             });
         }
     }

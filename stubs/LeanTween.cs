@@ -10,11 +10,12 @@ public static class LeanTween
     public static LTDescr move(GameObject gameObject, Vector3 to, float time) =>
         Add(time, () => gameObject.transform.position, p => gameObject.transform.position = p, from => to);
 
-    public static LTDescr moveLocalY(GameObject gameObject, float to, float time) =>
-        Add(time, () => gameObject.transform.localPosition, p => gameObject.transform.localPosition = p, from => new Vector3(from.x, to, from.z));
+    /// <summary>Moves the world y alone; the other axes stay free for other tweens.</summary>
+    public static LTDescr moveY(GameObject gameObject, float to, float time) =>
+        Add(time, () => gameObject.transform.position, p => { Transform t = gameObject.transform; t.position = new Vector3(t.position.x, p.y, t.position.z); }, from => new Vector3(from.x, to, from.z));
 
-    public static LTDescr moveLocalZ(GameObject gameObject, float to, float time) =>
-        Add(time, () => gameObject.transform.localPosition, p => gameObject.transform.localPosition = p, from => new Vector3(from.x, from.y, to));
+    public static LTDescr moveZ(GameObject gameObject, float to, float time) =>
+        Add(time, () => gameObject.transform.position, p => { Transform t = gameObject.transform; t.position = new Vector3(t.position.x, t.position.y, p.z); }, from => new Vector3(from.x, from.y, to));
 
     static LTDescr Add(float time, Func<Vector3> get, Action<Vector3> set, Func<Vector3, Vector3> target)
     {

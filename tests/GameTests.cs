@@ -194,6 +194,13 @@ public class GameTests
         Near(new Vector3(1, 0, 0), mover.transform.position);
         Scene.Frames(2, 0.25f);
         Near(new Vector3(1, 0, 0), mover.transform.position);
+
+        var both = Scene.Make<MoveObject>("Both", Scene.Make<Transform>("Parent", null, new Vector3(0, 2, 10)));
+        both.activateOnStart = both.moveY = both.moveZ = true;
+        both.yTargetPosition = both.zTargetPosition = both.ySpeed = 1;
+        both.zSpeed = 2;
+        Scene.Frames(12, 0.25f);
+        Near(new Vector3(0, 4, 11), both.transform.position);
     }
 
     [Fact]
