@@ -78,7 +78,7 @@ public class MonetizationManager : MonoBehaviour
 
     /// <summary>
     /// Ad SDK callbacks may arrive off the main thread, so work that touches Unity objects is
-    /// queued here and run from Update.
+    /// queued here, under a lock, and run from Update.
     /// </summary>
     private List<Action> callbacksToRun = new List<Action>();
 
@@ -123,11 +123,12 @@ public class MonetizationManager : MonoBehaviour
     void Update()
     {
         for(int i = 0; i < callbacksToRun.Count; i++){
-            Action action = callbacksToRun[0];
+            Action action;
+            lock(callbacksToRun) action = callbacksToRun[0];
             if(action != null){
                 action();
             }
-            callbacksToRun.RemoveAt(0);
+            lock(callbacksToRun) callbacksToRun.RemoveAt(0);
         }
     }
 
@@ -273,7 +274,7 @@ public class MonetizationManager : MonoBehaviour
         // Called when the ad click caused the user to leave the application.
         bannerView.OnAdLeavingApplication += Banner_AdLeavingApplication;
 
-        AdRequest request = new AdRequest.Builder().Build();
+        AdRequest request = TEST_MODE ? new AdRequest.Builder().AddTestDevice(TestDeviceId).Build() : new AdRequest.Builder().Build();
         bannerView.LoadAd(request);
     }
 
@@ -298,6 +299,7 @@ public class MonetizationManager : MonoBehaviour
         if(AdmobInterstitial.IsLoaded()){
             GameAnalytics.NewDesignEvent("Interstitial:Displayed");
             AdmobInterstitial.Show();
+            ResetTime();
             PauseGame();
         }else{
             Debug.Log("No Interstitial to display");
@@ -364,14 +366,16 @@ public class MonetizationManager : MonoBehaviour
 
     /// <summary>
     /// Retries with a growing delay: 10 seconds after the first failure, 20 after the second, and
-    /// so on. CancelInvoke stops retries from stacking up.
+    /// so on. CancelInvoke stops retries from stacking up; both are queued for the main thread.
     /// </summary>
     public void InterstitialCallback_FailedToLoad (object sender, AdFailedToLoadEventArgs args)
     {
         m_InterstitialAdState = AdState.FAILED_TO_LOAD;
         interstitialLoadTries ++;
-        CancelInvoke("RequestAdMobInterstitial");
-        Invoke("RequestAdMobInterstitial", (interstitialLoadTries * 10));
+        lock(callbacksToRun) callbacksToRun.Add(() => {
+            CancelInvoke("RequestAdMobInterstitial");
+            Invoke("RequestAdMobInterstitial", (interstitialLoadTries * 10));
+        });
     }
 
     public void InterstitialCallback_Loaded (object sender, EventArgs args)
@@ -392,8 +396,8 @@ public class MonetizationManager : MonoBehaviour
     public void InterstitialCallback_Closed (object sender, EventArgs args)
     {
         m_InterstitialAdState = AdState.SKIPPED;
-        callbacksToRun.Add(ResumeGame);
-        callbacksToRun.Add(RequestAdMobInterstitial);
+        lock(callbacksToRun) callbacksToRun.Add(ResumeGame);
+        lock(callbacksToRun) callbacksToRun.Add(RequestAdMobInterstitial);
     }
 
     public void InitRewardedVideo()
@@ -453,8 +457,8 @@ public class MonetizationManager : MonoBehaviour
     public void RewardedCallback_FailedToLoad (object sender, AdFailedToLoadEventArgs args)
     {
         m_RewardedAdState = AdState.FAILED_TO_LOAD;
-        callbacksToRun.Add(HideAllRewardedButtons);
-        callbacksToRun.Add(RetryRewardedLoading);
+        lock(callbacksToRun) callbacksToRun.Add(HideAllRewardedButtons);
+        lock(callbacksToRun) callbacksToRun.Add(RetryRewardedLoading);
     }
 
     /// <summary>
@@ -470,7 +474,7 @@ public class MonetizationManager : MonoBehaviour
     {
         m_RewardedAdState = AdState.READY;
         rewardedLoadTries = 0;
-        callbacksToRun.Add( ShowAllRewardedButtons);
+        lock(callbacksToRun) callbacksToRun.Add( ShowAllRewardedButtons);
     }
 
     public void RewardedCallback_Opened (object sender, EventArgs args)
@@ -485,9 +489,9 @@ public class MonetizationManager : MonoBehaviour
     public void RewardedCallback_Closed (object sender, EventArgs args)
     {
         m_RewardedAdState = AdState.NOT_READY;
-        callbacksToRun.Add(TryReward);
-        callbacksToRun.Add(ResumeGame);
-        callbacksToRun.Add(RequestRewardBasedVideo);
+        lock(callbacksToRun) callbacksToRun.Add(TryReward);
+        lock(callbacksToRun) callbacksToRun.Add(ResumeGame);
+        lock(callbacksToRun) callbacksToRun.Add(RequestRewardBasedVideo);
     }
 
     /// <summary>
@@ -520,18 +524,18 @@ public class MonetizationManager : MonoBehaviour
     }
 
     public void Banner_AdLoaded(object sender, EventArgs args){
-        callbacksToRun.Add(setBannerScreenOffset);
+        lock(callbacksToRun) callbacksToRun.Add(setBannerScreenOffset);
     }
 
     public void Banner_AdFailedToLoad(object sender, AdFailedToLoadEventArgs args){
-        callbacksToRun.Add(setBannerScreenOffset);
+        lock(callbacksToRun) callbacksToRun.Add(setBannerScreenOffset);
     }
 
     public void Banner_AdOpened(object sender, EventArgs args){
     }
 
     public void Banner_AdClosed(object sender, EventArgs args){
-        callbacksToRun.Add(setBannerScreenOffset);
+        lock(callbacksToRun) callbacksToRun.Add(setBannerScreenOffset);
     }
 
     public void Banner_AdLeavingApplication(object sender, EventArgs args){

@@ -132,8 +132,8 @@ namespace UnityEngine
         internal void Call(string method) =>
             GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(this, null);
 
-        public void Invoke(string methodName, float time) => Host.invokes.Add((this, methodName, Time.time + time));
-        public void CancelInvoke(string methodName) => Host.invokes.RemoveAll(i => i.behaviour == this && i.method == methodName);
+        public void Invoke(string methodName, float time) { Host.MainThreadOnly(); Host.invokes.Add((this, methodName, Time.time + time)); }
+        public void CancelInvoke(string methodName) { Host.MainThreadOnly(); Host.invokes.RemoveAll(i => i.behaviour == this && i.method == methodName); }
     }
 
     public class Transform : Component
@@ -291,6 +291,13 @@ namespace UnityEngine
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static List<(MonoBehaviour behaviour, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
+        static int mainThread;
+
+        /// <summary>As in Unity, Invoke and CancelInvoke throw off the thread that runs the frames.</summary>
+        internal static void MainThreadOnly()
+        {
+            if (Environment.CurrentManagedThreadId != mainThread) throw new InvalidOperationException("Invoke can only be called from the main thread");
+        }
 
         internal static void Awaken(GameObject go)
         {
@@ -301,6 +308,7 @@ namespace UnityEngine
         /// <summary>Advances time, then runs due Invokes, pending Starts, Updates and tweens.</summary>
         public static void Frame(float deltaTime)
         {
+            mainThread = Environment.CurrentManagedThreadId;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             behaviours.RemoveAll(b => b == null);

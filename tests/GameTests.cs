@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using BansheeGz.BGSpline.Curve;
 using GameAnalyticsSDK;
 using GoogleMobileAds.Api;
@@ -74,6 +75,8 @@ public class GameTests
         Assert.True(SoundPlaying);
         Assert.NotSame(shown, ads.AdmobInterstitial);
         Assert.Equal(AdState.READY, ads.InterstitialAdState);
+        ads.ShowInterstitial();
+        Assert.Equal(AdState.READY, ads.InterstitialAdState);
     }
 
     [Theory]
@@ -108,7 +111,13 @@ public class GameTests
         Scene.Frames(1, 19.9f);
         Assert.Same(second, ads.AdmobInterstitial);
         Scene.Frames(1, 0.2f);
-        Assert.NotSame(second, ads.AdmobInterstitial);
+        InterstitialAd third = ads.AdmobInterstitial;
+        Assert.NotSame(second, third);
+
+        Task.Factory.StartNew(() => ads.InterstitialCallback_FailedToLoad(null, null), TaskCreationOptions.LongRunning).Wait();
+        Scene.Frames(1);
+        Scene.Frames(1, 39.9f);
+        Assert.Same(third, ads.AdmobInterstitial);
     }
 
     [Fact]
