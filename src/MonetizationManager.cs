@@ -82,6 +82,10 @@ public class MonetizationManager : MonoBehaviour
     /// </summary>
     private List<Action> callbacksToRun = new List<Action>();
 
+    private void QueueCallback(Action action){
+        lock(callbacksToRun) callbacksToRun.Add(action);
+    }
+
     /// <summary>
     /// The first instance survives scene loads; every later copy counts one more session and
     /// destroys itself.
@@ -372,7 +376,7 @@ public class MonetizationManager : MonoBehaviour
     {
         m_InterstitialAdState = AdState.FAILED_TO_LOAD;
         interstitialLoadTries ++;
-        lock(callbacksToRun) callbacksToRun.Add(() => {
+        QueueCallback(() => {
             CancelInvoke("RequestAdMobInterstitial");
             Invoke("RequestAdMobInterstitial", (interstitialLoadTries * 10));
         });
@@ -396,8 +400,8 @@ public class MonetizationManager : MonoBehaviour
     public void InterstitialCallback_Closed (object sender, EventArgs args)
     {
         m_InterstitialAdState = AdState.SKIPPED;
-        lock(callbacksToRun) callbacksToRun.Add(ResumeGame);
-        lock(callbacksToRun) callbacksToRun.Add(RequestAdMobInterstitial);
+        QueueCallback(ResumeGame);
+        QueueCallback(RequestAdMobInterstitial);
     }
 
     public void InitRewardedVideo()
@@ -457,8 +461,8 @@ public class MonetizationManager : MonoBehaviour
     public void RewardedCallback_FailedToLoad (object sender, AdFailedToLoadEventArgs args)
     {
         m_RewardedAdState = AdState.FAILED_TO_LOAD;
-        lock(callbacksToRun) callbacksToRun.Add(HideAllRewardedButtons);
-        lock(callbacksToRun) callbacksToRun.Add(RetryRewardedLoading);
+        QueueCallback(HideAllRewardedButtons);
+        QueueCallback(RetryRewardedLoading);
     }
 
     /// <summary>
@@ -474,7 +478,7 @@ public class MonetizationManager : MonoBehaviour
     {
         m_RewardedAdState = AdState.READY;
         rewardedLoadTries = 0;
-        lock(callbacksToRun) callbacksToRun.Add( ShowAllRewardedButtons);
+        QueueCallback(ShowAllRewardedButtons);
     }
 
     public void RewardedCallback_Opened (object sender, EventArgs args)
@@ -489,9 +493,9 @@ public class MonetizationManager : MonoBehaviour
     public void RewardedCallback_Closed (object sender, EventArgs args)
     {
         m_RewardedAdState = AdState.NOT_READY;
-        lock(callbacksToRun) callbacksToRun.Add(TryReward);
-        lock(callbacksToRun) callbacksToRun.Add(ResumeGame);
-        lock(callbacksToRun) callbacksToRun.Add(RequestRewardBasedVideo);
+        QueueCallback(TryReward);
+        QueueCallback(ResumeGame);
+        QueueCallback(RequestRewardBasedVideo);
     }
 
     /// <summary>
@@ -524,18 +528,18 @@ public class MonetizationManager : MonoBehaviour
     }
 
     public void Banner_AdLoaded(object sender, EventArgs args){
-        lock(callbacksToRun) callbacksToRun.Add(setBannerScreenOffset);
+        QueueCallback(setBannerScreenOffset);
     }
 
     public void Banner_AdFailedToLoad(object sender, AdFailedToLoadEventArgs args){
-        lock(callbacksToRun) callbacksToRun.Add(setBannerScreenOffset);
+        QueueCallback(setBannerScreenOffset);
     }
 
     public void Banner_AdOpened(object sender, EventArgs args){
     }
 
     public void Banner_AdClosed(object sender, EventArgs args){
-        lock(callbacksToRun) callbacksToRun.Add(setBannerScreenOffset);
+        QueueCallback(setBannerScreenOffset);
     }
 
     public void Banner_AdLeavingApplication(object sender, EventArgs args){
